@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using SpringCardNFC;
 using DorsaTor;
@@ -51,6 +52,7 @@ namespace BeamUrl
             // find the PC/SC readers
             string[] readers = SCARD.GetReaderList();
             SCardNfcAdapter nfc_adapter = null;
+            List<SCardNfcAdapter> nfc_adapters = new List<SCardNfcAdapter>();
 
             // A null list is treated like an empty one: no adapter is made and the tool only waits
             // for a key.
@@ -68,14 +70,15 @@ namespace BeamUrl
                         {
                             // sets up the NFC Beam hooks for this reader
                             Console.WriteLine("Creating a NFC Sender (SNEP client) on " + readers[i]);
-                            // Each matching reader gets its own adapter, but the variable keeps
-                            // only the last one, and only that one is stopped at exit.
+                            // Each matching reader gets its own adapter, and each one is kept to
+                            // be stopped at exit.
                             nfc_adapter = new SCardNfcAdapter(readers[i]);
                             nfc_adapter.EnableNdefSend(CreateNdef, NdefSent);
 
                             // Let's go: the NFC adapter will hook into the PC/SC reader, check that a SNEP service is available,
                             // and call the NdefCreateCallback when data is to be sent.
                             nfc_adapter.Start(AdapterError);
+                            nfc_adapters.Add(nfc_adapter);
                         }
                     }
                 }
@@ -89,8 +92,8 @@ namespace BeamUrl
             // The true argument keeps the pressed key from being echoed to the console.
             Console.ReadKey(true);
             
-            // stop the NFC adapter
-            if (nfc_adapter != null) nfc_adapter.Stop();
+            // stop the NFC adapters
+            foreach (SCardNfcAdapter adapter in nfc_adapters) adapter.Stop();
         }
     }
 }
